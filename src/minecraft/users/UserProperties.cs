@@ -1,0 +1,9 @@
+using System;
+
+namespace RenroLor.minecraft.users
+{
+    [Serializable]
+    public class UserProperties
+    {
+    }
+}
