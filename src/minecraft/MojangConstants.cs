@@ -10,6 +10,7 @@ namespace RenroLor.minecraft
         public static String versions = "https://s3.amazonaws.com/Minecraft.Download/versions/";
         public static String assets = "http://resources.download.minecraft.net/";
         public static String versionList = "https://s3.amazonaws.com/Minecraft.Download/versions/versions.json";
+        public static String authServer = "https://authserver.mojang.com/";
         public static string getVersionJson(string version)
         {
             return versions + version + "/" + version + ".json";

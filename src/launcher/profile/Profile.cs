@@ -112,7 +112,8 @@ namespace RenroLor.launcher.profile
             }
             data.Mirrors = Mirror.GetFromSite(data.Install.MirrorList);
             Random r1 = new Random();
-            data.Mirror = data.Mirrors[r1.Next(data.Mirrors.Count)];
+            if (data.Mirrors.Count > 0)
+                data.Mirror = data.Mirrors[r1.Next(data.Mirrors.Count)];
             return data;
         }
 

@@ -1,0 +1,13 @@
+namespace RenroLor.launcher.forgeInstalls
+{
+    public class ForgeInstall
+    {
+        public string Version { get; set; }
+        public string JsonLocation { get; set; }
+
+        public override string ToString()
+        {
+            return Version;
+        }
+    }
+}
