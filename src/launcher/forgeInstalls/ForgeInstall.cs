@@ -4,10 +4,5 @@ namespace RenroLor.launcher.forgeInstalls
     {
         public string Version { get; set; }
         public string JsonLocation { get; set; }
-
-        public override string ToString()
-        {
-            return Version;
-        }
     }
 }

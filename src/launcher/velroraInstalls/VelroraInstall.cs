@@ -9,10 +9,5 @@ namespace RenroLor.launcher.velroraInstalls
         public string MinecraftVersion { get; set; }
         public string BaseForgeVersion { get; set; }
         public List<string> PossibleForgeVersions { get; set; }
-
-        public override string ToString()
-        {
-            return Version;
-        }
     }
 }
