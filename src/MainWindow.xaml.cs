@@ -52,7 +52,6 @@ namespace RenroLor.launcher
             Soundhandler = new SoundHandler();
             profileManager.Load();
             ProfileList.ItemsSource = profileManager.Profiles;
-            ProfileChanged();
             loadUser();
             Soundhandler.playSound();
         }
@@ -108,6 +107,8 @@ namespace RenroLor.launcher
         public void ProfileChanged()
         {
             Profile p = profileManager.SelectedProfile;
+            // Load replaces the list, and calls this before the constructor can show it.
+            ProfileList.ItemsSource = profileManager.Profiles;
             ProfileList.SelectedItem = p;
             PlayButton.Visibility = p == null ? Visibility.Hidden : Visibility.Visible;
             if (p == null)
