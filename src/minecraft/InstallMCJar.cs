@@ -38,7 +38,10 @@ namespace RenroLor.minecraft
 
             DownloadFile df = new DownloadFile(progress, url, destPath);
 
-            await df.run(ct);
+            if (!await df.run(ct))
+            {
+                throw new Exception("Failed to download " + url);
+            }
         }
     }
 }

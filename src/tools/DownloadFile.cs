@@ -77,7 +77,8 @@ namespace RenroLor.tools
                     client.Proxy = null;
                     FileChecker.CreateDirectories(this.destination);
                     ct.ThrowIfCancellationRequested();
-                    await client.DownloadFileTaskAsync(url, destination);
+                    using (ct.Register(client.CancelAsync))
+                        await client.DownloadFileTaskAsync(url, destination);
                     if (checkSize)
                     {
                         if (new FileInfo(destination).Length != size)
@@ -90,6 +91,7 @@ namespace RenroLor.tools
             }
             catch (Exception e)
             {
+                ct.ThrowIfCancellationRequested();
                 return false;
             }
             return true;
@@ -115,10 +117,12 @@ namespace RenroLor.tools
 
         public static bool pingURL(string url)
         {
-            Ping pinger = new Ping();
-            PingReply reply = pinger.Send(url);
-            if (reply.Status != IPStatus.Success) return false;
-            else return true;
+            using (Ping pinger = new Ping())
+            {
+                PingReply reply = pinger.Send(url);
+                if (reply.Status != IPStatus.Success) return false;
+                else return true;
+            }
         }
 
         public static void Cancel()

@@ -13,7 +13,7 @@ namespace RenroLor.tools
         {
             try
             {
-                ZipFile.OpenRead(filename);
+                ZipFile.OpenRead(filename).Dispose();
                 return true;
             }
             catch(Exception e)
@@ -62,15 +62,17 @@ namespace RenroLor.tools
                 HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(address);
                 request.Proxy = null;
                 request.ContentLength = 0;
-                HttpWebResponse httpres = (HttpWebResponse)request.GetResponse();
-                string etagOLD = httpres.GetResponseHeader("ETag");
-                if (etagOLD != null)
+                using (HttpWebResponse httpres = (HttpWebResponse)request.GetResponse())
                 {
-                    etagOLD = etagOLD.Replace("^\"|\"$", "");
-                    etagOLD = etagOLD.Replace("\"", "");
-                    if (etagOLD.Length == 32)
+                    string etagOLD = httpres.GetResponseHeader("ETag");
+                    if (etagOLD != null)
                     {
-                        etag = etagOLD;
+                        etagOLD = etagOLD.Replace("^\"|\"$", "");
+                        etagOLD = etagOLD.Replace("\"", "");
+                        if (etagOLD.Length == 32)
+                        {
+                            etag = etagOLD;
+                        }
                     }
                 }
             }
@@ -86,27 +88,29 @@ namespace RenroLor.tools
         {
             try
             {
-                ZipArchive zip = ZipFile.OpenRead(@file);
-                ZipArchiveEntry data = zip.GetEntry("mcmod.info");
-                if (data == null)
+                using (ZipArchive zip = ZipFile.OpenRead(@file))
                 {
-                    return false;
-                }
-                using (StreamReader sr = new StreamReader(data.Open(), System.Text.Encoding.UTF8))
-                {
-                    string json = sr.ReadToEnd();
-                    if (json.Contains("velrora"))
+                    ZipArchiveEntry data = zip.GetEntry("mcmod.info");
+                    if (data == null)
                     {
-                        if (json.Contains("forgeversion"))
+                        return false;
+                    }
+                    using (StreamReader sr = new StreamReader(data.Open(), System.Text.Encoding.UTF8))
+                    {
+                        string json = sr.ReadToEnd();
+                        if (json.Contains("velrora"))
                         {
-                            return true;
-                        }
-                        else
-                        {
-                            MessageBox.Show(owner, "Unsupported Velrora version!");
-                            return false;
-                        }
+                            if (json.Contains("forgeversion"))
+                            {
+                                return true;
+                            }
+                            else
+                            {
+                                MessageBox.Show(owner, "Unsupported Velrora version!");
+                                return false;
+                            }
 
+                        }
                     }
                 }
             }
@@ -130,13 +134,15 @@ namespace RenroLor.tools
         {
             try
             {
-                ZipArchive zip = ZipFile.OpenRead(@file);
-                ZipArchiveEntry data = zip.GetEntry("install_profile.json");
-                if (data == null)
+                using (ZipArchive zip = ZipFile.OpenRead(@file))
                 {
-                    return false;
+                    ZipArchiveEntry data = zip.GetEntry("install_profile.json");
+                    if (data == null)
+                    {
+                        return false;
+                    }
+                    return true;
                 }
-                return true;
             }
             catch (Exception e)
             {
@@ -150,59 +156,61 @@ namespace RenroLor.tools
             progress.ReportProgress("Validating " + Path.GetFileName(file), 0);
             try
             {
-                ZipArchive zip = ZipFile.OpenRead(@file);
-                System.Collections.Generic.List<string> sha1List = new System.Collections.Generic.List<string>();
-                System.Collections.Generic.Dictionary<string, string> zipMap = new System.Collections.Generic.Dictionary<string,string>();
-                foreach(ZipArchiveEntry e in zip.Entries)
+                using (ZipArchive zip = ZipFile.OpenRead(@file))
                 {
-                    //Get sha1 list
-                    if(e.FullName == "checksums.sha1")
+                    System.Collections.Generic.List<string> sha1List = new System.Collections.Generic.List<string>();
+                    System.Collections.Generic.Dictionary<string, string> zipMap = new System.Collections.Generic.Dictionary<string,string>();
+                    foreach(ZipArchiveEntry e in zip.Entries)
                     {
-                        using (StreamReader sr = new StreamReader(e.Open(), System.Text.Encoding.UTF8))
+                        //Get sha1 list
+                        if(e.FullName == "checksums.sha1")
                         {
-                            while(!sr.EndOfStream)
+                            using (StreamReader sr = new StreamReader(e.Open(), System.Text.Encoding.UTF8))
                             {
-                                sha1List.Add(sr.ReadLine());
+                                while(!sr.EndOfStream)
+                                {
+                                    sha1List.Add(sr.ReadLine());
+                                }
+                            }
+                        }
+                        string zipsha1 = null;
+                        using (SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider())
+                        {
+                            using (Stream reader = e.Open())
+                            {
+                                byte[] array = ReadAllBytes(reader);
+                                zipsha1 = ByteArrayToString(sha1.ComputeHash(array)).ToLower();
+                            }
+                        }
+                        zipMap.Add(e.FullName, zipsha1);
+                    }
+                    //Contains sha1 list sig 
+                    if(!list.Contains(zipMap["checksums.sha1"]))
+                    {
+                        return false;
+                    }
+
+                    foreach(string line in sha1List)
+                    {
+                        if(line.Trim() != "" && line.Contains(" "))
+                        {
+                            string[] split = line.Split(' ');
+                            string sha1Check = split[0];
+                            string filename = split[1];
+                            string sha1File = zipMap[filename];
+                            if(!zipMap.ContainsKey(filename) || sha1File == null)
+                            {
+                                return false;
+                            }
+                            if (sha1File != sha1Check)
+                            {
+                                return false;
                             }
                         }
                     }
-                    string zipsha1 = null;
-                    using (SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider())
-                    {
-                        using (Stream reader = e.Open())
-                        {
-                            byte[] array = ReadAllBytes(reader);
-                            zipsha1 = ByteArrayToString(sha1.ComputeHash(array)).ToLower();
-                        }
-                    }
-                    zipMap.Add(e.FullName, zipsha1);
+                    progress.ReportProgress("Validating " + Path.GetFileName(file), 100);
+                    return true;
                 }
-                //Contains sha1 list sig 
-                if(!list.Contains(zipMap["checksums.sha1"]))
-                {
-                    return false;
-                }
-
-                foreach(string line in sha1List)
-                {
-                    if(line.Trim() != "" && line.Contains(" "))
-                    {
-                        string[] split = line.Split(' ');
-                        string sha1Check = split[0];
-                        string filename = split[1];
-                        string sha1File = zipMap[filename];
-                        if(!zipMap.ContainsKey(filename) || sha1File == null)
-                        {
-                            return false;
-                        }
-                        if (sha1File != sha1Check)
-                        {
-                            return false;
-                        }
-                    }
-                }
-                progress.ReportProgress("Validating " + Path.GetFileName(file), 100);
-                return true;
             }
             catch (Exception e)
             {
@@ -240,14 +248,16 @@ namespace RenroLor.tools
         {
             try
             {
-                ZipArchive zip = ZipFile.OpenRead(@file);
-                ZipArchiveEntry data = zip.GetEntry("setup.json");
-                if (data == null)
+                using (ZipArchive zip = ZipFile.OpenRead(@file))
                 {
-                    return false;
-                }
+                    ZipArchiveEntry data = zip.GetEntry("setup.json");
+                    if (data == null)
+                    {
+                        return false;
+                    }
 
-                return true;
+                    return true;
+                }
             }
             catch (Exception e)
             {

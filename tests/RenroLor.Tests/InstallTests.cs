@@ -40,6 +40,10 @@ namespace RenroLor.Tests
             Assert.Equal("first", File.ReadAllText(location + @"\assets\objects\" + a.Substring(0, 2) + @"\" + a));
             Assert.Equal("SECOND", File.ReadAllText(kept));
             Assert.Equal(0, server.Count("objects/" + b.Substring(0, 2) + "/" + b));
+
+            server.Add("indexes/absent.json", "{\"objects\": {\"c\": {\"hash\": \"" + sha1("absent") + "\", \"size\": 6}}}");
+            version.VersionInfo.Assets = "absent";
+            await Assert.ThrowsAnyAsync<System.Exception>(() => new InstallAssets(version, location).run(new NullProgress(), CancellationToken.None));
         }
 
         [Fact]
@@ -57,6 +61,9 @@ namespace RenroLor.Tests
 
             await new InstallMCJar(version, location).run(new NullProgress(), CancellationToken.None);
             Assert.Equal(afterFirst + 1, server.Count("versions/1.12.2/1.12.2.jar"));
+
+            var absent = new ForgeVersion { VersionInfo = new VersionInfo { ID = "1.7.10-forge" } };
+            await Assert.ThrowsAnyAsync<System.Exception>(() => new InstallMCJar(absent, location).run(new NullProgress(), CancellationToken.None));
         }
 
         [Fact]
@@ -114,6 +121,7 @@ namespace RenroLor.Tests
             Assert.True(FileChecker.ValidateJar(new NullProgress(), good, signatures));
             Assert.False(FileChecker.ValidateJar(new NullProgress(), changed, signatures));
             Assert.False(FileChecker.ValidateJar(new NullProgress(), good, new List<string> { sha1("other") }));
+            File.Open(good, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
     }
 }

@@ -363,16 +363,19 @@ namespace RenroLor.launcher.profile
             {
                 App.Current.Resources.Clear();
                 Uri uri = new Uri(Location + @"\style.xaml", UriKind.Absolute);
-                App.Current.Resources.MergedDictionaries.Add((ResourceDictionary)XamlReader.Load(new XmlTextReader(AppDomain.CurrentDomain.BaseDirectory + @"style.xaml")));
-                App.Current.Resources.MergedDictionaries.Add((ResourceDictionary)XamlReader.Load(new XmlTextReader(uri.AbsolutePath)));
+                using (XmlTextReader baseStyle = new XmlTextReader(AppDomain.CurrentDomain.BaseDirectory + @"style.xaml"), profileStyle = new XmlTextReader(uri.AbsolutePath))
+                {
+                    App.Current.Resources.MergedDictionaries.Add((ResourceDictionary)XamlReader.Load(baseStyle));
+                    App.Current.Resources.MergedDictionaries.Add((ResourceDictionary)XamlReader.Load(profileStyle));
+                }
 
                 MainWindow.Instance.InvalidateVisual();
             }
             else
             {
                 App.Current.Resources.Clear();
-                App.Current.Resources.MergedDictionaries.Add(
-                    (ResourceDictionary)XamlReader.Load(new XmlTextReader(AppDomain.CurrentDomain.BaseDirectory + @"style.xaml")));
+                using (XmlTextReader baseStyle = new XmlTextReader(AppDomain.CurrentDomain.BaseDirectory + @"style.xaml"))
+                    App.Current.Resources.MergedDictionaries.Add((ResourceDictionary)XamlReader.Load(baseStyle));
             }
             MainWindow.Instance.LoadBanner(getBannerImage());
         }
@@ -385,15 +388,16 @@ namespace RenroLor.launcher.profile
             {
                 bi3.BeginInit();
                 bi3.CacheOption = BitmapCacheOption.OnLoad;
-                bi3.StreamSource = new FileStream(source, FileMode.Open);
+                bi3.StreamSource = new FileStream(source, FileMode.Open, FileAccess.Read);
                 bi3.EndInit();
                 bi3.StreamSource.Dispose();
                 return bi3;
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 bi3.StreamSource?.Dispose();
-                if (File.Exists(source))
+                // Only a profile banner that cannot be decoded is removed: the default banner and a banner that cannot be read stay.
+                if (HasBanner() && !(e is IOException) && !(e is UnauthorizedAccessException))
                 {
                     File.Delete(source);
                 }

@@ -94,7 +94,10 @@ namespace RenroLor.minecraft.users
                 string address = "https://avatars.example/avatar/" + this.DisplayName;
                 string tempFile = MCPaths.getTempDirectory() + "\\" + this.DisplayName + ".png";
                 DownloadFile df = new DownloadFile(null, address, tempFile);
-                await df.run(ct);
+                if (!await df.run(ct))
+                {
+                    return false;
+                }
 
                 ct.ThrowIfCancellationRequested();
                 if (!File.Exists(destination) || (new FileInfo(tempFile).Length != (new FileInfo(destination)).Length))

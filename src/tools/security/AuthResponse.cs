@@ -54,7 +54,7 @@ namespace RenroLor.tools.security
             return "AuthResponse{" +
                     "accessToken='" + AccessToken + '\'' +
                     ", clientToken='" + ClientToken + '\'' +
-                    ", availableProfiles=" + this.AvailableProfiles.ToString() +
+                    ", availableProfiles=" + (AvailableProfiles == null ? "null" : "[" + string.Join(", ", System.Array.ConvertAll(AvailableProfiles, p => p.Name)) + "]") +
                     ", selectedProfile=" + SelectedProfile +
                     '}';
         }

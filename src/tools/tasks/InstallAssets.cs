@@ -26,46 +26,49 @@ namespace RenroLor.tools.tasks {
             if (!File.Exists(assetsIndexLocation))
             {
                 DownloadFile downloadFile = new DownloadFile(progress, assetsIndexUrl, assetsIndexLocation);
-                await downloadFile.run(ct);
+                if (!await downloadFile.run(ct)) {
+                    throw new Exception("Failed to download " + assetsIndexUrl);
+                }
             }
 
-            try {
+            ct.ThrowIfCancellationRequested();
+            String content;
+            using (StreamReader reader = new StreamReader(new FileStream(assetsIndexLocation, FileMode.Open))) {
+                content = reader.ReadToEnd();
+            }
+            dynamic jObject = Newtonsoft.Json.Linq.JToken.Parse(content);
+            dynamic assetsIndex = jObject.objects;
+            if (assetsIndex == null) {
+                throw new Exception("The assets index was invalid.");
+            }
+            int t = 0;
+            var jArray = (Newtonsoft.Json.Linq.JObject)assetsIndex;
+            int count = jArray.Count;
+            foreach (dynamic asset in assetsIndex) {
                 ct.ThrowIfCancellationRequested();
-                StreamReader reader = new StreamReader(new FileStream(assetsIndexLocation, FileMode.Open));
-                String content = reader.ReadToEnd();
-                dynamic jObject = Newtonsoft.Json.Linq.JToken.Parse(content);
-                dynamic assetsIndex = jObject.objects;
-                if (assetsIndex == null) {
-                    throw new Exception("The assets index was invalid.");
+                dynamic fullfilename = asset.Name;
+                dynamic valueItem = asset.Value;
+                String fileSHA1 = valueItem.hash;
+                long sizeInBytes = valueItem.size;
+                String resourceURL = MojangConstants.getResourceUrl(fileSHA1);
+                String filename = location + @"\assets\objects\" + fileSHA1.Substring(0, 2) + @"\" + fileSHA1;
+         
+                String fileName = (string)fullfilename;
+                fileName = fileName.Substring(fileName.LastIndexOf("/") + 1);
+                
+                bool validated = true;
+                if (File.Exists(filename)) {
+                    validated = new FileInfo(filename).Length != sizeInBytes;
                 }
-                int t = 0;
-                var jArray = (Newtonsoft.Json.Linq.JObject)assetsIndex;
-                int count = jArray.Count;
-                foreach (dynamic asset in assetsIndex) {
-                    ct.ThrowIfCancellationRequested();
-                    dynamic fullfilename = asset.Name;
-                    dynamic valueItem = asset.Value;
-                    String fileSHA1 = valueItem.hash;
-                    long sizeInBytes = valueItem.size;
-                    String resourceURL = MojangConstants.getResourceUrl(fileSHA1);
-                    String filename = location + @"\assets\objects\" + fileSHA1.Substring(0, 2) + @"\" + fileSHA1;
-             
-                    String fileName = (string)fullfilename;
-                    fileName = fileName.Substring(fileName.LastIndexOf("/") + 1);
-                    
-                    bool validated = true;
-                    if (File.Exists(filename)) {
-                        validated = new FileInfo(filename).Length != sizeInBytes;
+                if (validated) {                      
+                    DownloadFile downloadFile = new DownloadFile(progress, resourceURL, filename, sizeInBytes, fileName);
+                    if (!await downloadFile.run(ct)) {
+                        throw new Exception("Failed to download " + resourceURL);
                     }
-                    if (validated) {                      
-                        DownloadFile downloadFile = new DownloadFile(progress, resourceURL, filename, sizeInBytes, fileName);
-                        await downloadFile.run(ct);
-                    }
+                }
 
-                    progress.ReportProgressTitle("Installing Assets", (int)((float)t / (float)count * 100));
-                    t++;
-                }
-            } catch (Exception) {
+                progress.ReportProgressTitle("Installing Assets", (int)((float)t / (float)count * 100));
+                t++;
             }
         }
     }

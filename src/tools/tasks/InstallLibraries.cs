@@ -81,11 +81,15 @@ namespace RenroLor.tools.tasks {
                     try
                     {
                         DownloadFile downloadFile = new DownloadFile(progress, downloadUrl, localJarPath);
-                        await downloadFile.run(ct);
+                        if (!await downloadFile.run(ct))
+                        {
+                            throw new Exception("Failed to download " + downloadUrl);
+                        }
                     }
                     catch (Exception)
                     {
                         Console.WriteLine("Failed to download " + downloadUrl);
+                        throw;
                     }
 
                     if (library.Clientreq) {
@@ -103,10 +107,11 @@ namespace RenroLor.tools.tasks {
                         startinfo.UseShellExecute = false;
 
                         using (Process p = Process.Start(startinfo)) {
+                            var error = p.StandardError.ReadToEnd();
                             p.WaitForExit();
                             if(p.ExitCode != 0) {
-                                var error = p.StandardError.ReadToEnd();
                                 Console.WriteLine(error);
+                                throw new Exception("Failed to unpack " + Path.GetFileName(localJarPath) + ": " + error);
                             }
                         }
                     }  
@@ -116,17 +121,19 @@ namespace RenroLor.tools.tasks {
                     ct.ThrowIfCancellationRequested();
                     progress.ReportProgress("Extracting Jar: " + Path.GetFileName(localJarPath), 0);
 
-                    ZipArchive jarArchive = ZipFile.OpenRead(localJarPath);                  
-                    FileChecker.CreateDirectories(installPath);
+                    using (ZipArchive jarArchive = ZipFile.OpenRead(localJarPath)) {
+                        FileChecker.CreateDirectories(installPath);
 
-                    String nativeRoot = Path.GetFullPath(installPath);
-                    foreach (var entry in jarArchive.Entries) {
-                        if (entry.Name != "" && entry.Name != "MANIFEST.MF") {
-                            String destinationPath = Path.GetFullPath(Path.Combine(installPath, entry.FullName));
-                            if (!destinationPath.StartsWith(nativeRoot, StringComparison.OrdinalIgnoreCase)) {
-                                continue;
+                        String nativeRoot = Path.GetFullPath(installPath);
+                        foreach (var entry in jarArchive.Entries) {
+                            if (entry.Name != "" && entry.Name != "MANIFEST.MF") {
+                                String destinationPath = Path.GetFullPath(Path.Combine(installPath, entry.FullName));
+                                if (!destinationPath.StartsWith(nativeRoot, StringComparison.OrdinalIgnoreCase)) {
+                                    continue;
+                                }
+                                FileChecker.CreateDirectories(destinationPath);
+                                entry.ExtractToFile(destinationPath, true);
                             }
-                            entry.ExtractToFile(destinationPath, true);
                         }
                     }
                     progress.ReportProgress("Extracting Jar: " + Path.GetFileName(localJarPath), 100);

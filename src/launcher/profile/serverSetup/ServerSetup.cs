@@ -83,8 +83,8 @@ namespace RenroLor.launcher.profile.serverSetup
 
             // Entries with an empty Name are folder entries and are skipped.
             var fileEntries = archive.Entries
-                .Where(currEntry => Path.GetDirectoryName(currEntry.FullName)
-                .StartsWith(directory))
+                .Where(currEntry => (Path.GetDirectoryName(currEntry.FullName) + Path.DirectorySeparatorChar)
+                .StartsWith(directory + Path.DirectorySeparatorChar))
                 .Where(currEntry => !String.IsNullOrEmpty(currEntry.Name));
             foreach (ZipArchiveEntry entry in fileEntries)
             {
