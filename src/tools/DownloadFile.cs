@@ -35,8 +35,8 @@ namespace RenroLor.tools
             this.size = size;
         }
 
-        public DownloadFile(InstallProgress progress, string url, string fileLoc,
-            long size, string dlName) : this(progress, url, fileLoc, size)
+        public DownloadFile(InstallProgress progress, string url, string destination,
+            long size, string dlName) : this(progress, url, destination, size)
         {
             this.dlName = dlName; 
         }

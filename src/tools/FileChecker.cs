@@ -64,14 +64,14 @@ namespace RenroLor.tools
                 request.ContentLength = 0;
                 using (HttpWebResponse httpres = (HttpWebResponse)request.GetResponse())
                 {
-                    string etagOLD = httpres.GetResponseHeader("ETag");
-                    if (etagOLD != null)
+                    string header = httpres.GetResponseHeader("ETag");
+                    if (header != null)
                     {
-                        etagOLD = etagOLD.Replace("^\"|\"$", "");
-                        etagOLD = etagOLD.Replace("\"", "");
-                        if (etagOLD.Length == 32)
+                        header = header.Replace("^\"|\"$", "");
+                        header = header.Replace("\"", "");
+                        if (header.Length == 32)
                         {
-                            etag = etagOLD;
+                            etag = header;
                         }
                     }
                 }

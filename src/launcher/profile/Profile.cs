@@ -162,7 +162,7 @@ namespace RenroLor.launcher.profile
             ForgeVersion fv = this.GetForgeVersion();
             VersionInfo info = VersionInfo.GetVersion(fv.Install.Minecraft, MCPaths.getBaseDirectory() + @"\indexes\"
                 + fv.Install.Minecraft + ".json");
-            VersionInfo info2 = fv.VersionInfo.CombineWith(info);
+            VersionInfo combined = fv.VersionInfo.CombineWith(info);
             string launchString = fv.VersionInfo.MinecraftArguments;
 
 
@@ -182,7 +182,7 @@ namespace RenroLor.launcher.profile
 
             execcmd = " -cp ";
 
-            foreach (Library lib in info2.Libraries)
+            foreach (Library lib in combined.Libraries)
             {
                 if (lib.Natives == null)
                 {
@@ -220,8 +220,8 @@ namespace RenroLor.launcher.profile
             runProcess.StartInfo = start;
             runProcess.Start();
             runProcess.EnableRaisingEvents = true;
-            runProcess.ErrorDataReceived += new DataReceivedEventHandler(dataRecieved);
-            runProcess.OutputDataReceived += new DataReceivedEventHandler(dataRecieved);
+            runProcess.ErrorDataReceived += new DataReceivedEventHandler(dataReceived);
+            runProcess.OutputDataReceived += new DataReceivedEventHandler(dataReceived);
             runProcess.Exited += proc_Exited;
             runProcess.BeginErrorReadLine();
             runProcess.BeginOutputReadLine();
@@ -241,7 +241,7 @@ namespace RenroLor.launcher.profile
                 MainWindow.Instance.Soundhandler.playSound();
             });
         }
-        private void dataRecieved(object sender, DataReceivedEventArgs e)
+        private void dataReceived(object sender, DataReceivedEventArgs e)
         {
             if (this.od != null)
                 od.addLine(e.Data);
@@ -383,19 +383,19 @@ namespace RenroLor.launcher.profile
         private BitmapImage getBannerImage()
         {
             string source = HasBanner() ? Location + @"\banner.png" : AppDomain.CurrentDomain.BaseDirectory + @"banner.png";
-            BitmapImage bi3 = new BitmapImage();
+            BitmapImage bitmap = new BitmapImage();
             try
             {
-                bi3.BeginInit();
-                bi3.CacheOption = BitmapCacheOption.OnLoad;
-                bi3.StreamSource = new FileStream(source, FileMode.Open, FileAccess.Read);
-                bi3.EndInit();
-                bi3.StreamSource.Dispose();
-                return bi3;
+                bitmap.BeginInit();
+                bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                bitmap.StreamSource = new FileStream(source, FileMode.Open, FileAccess.Read);
+                bitmap.EndInit();
+                bitmap.StreamSource.Dispose();
+                return bitmap;
             }
             catch (Exception e)
             {
-                bi3.StreamSource?.Dispose();
+                bitmap.StreamSource?.Dispose();
                 // Only a profile banner that cannot be decoded is removed: the default banner and a banner that cannot be read stay.
                 if (HasBanner() && !(e is IOException) && !(e is UnauthorizedAccessException))
                 {

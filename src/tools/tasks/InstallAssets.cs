@@ -51,17 +51,17 @@ namespace RenroLor.tools.tasks {
                 String fileSHA1 = valueItem.hash;
                 long sizeInBytes = valueItem.size;
                 String resourceURL = MojangConstants.getResourceUrl(fileSHA1);
-                String filename = location + @"\assets\objects\" + fileSHA1.Substring(0, 2) + @"\" + fileSHA1;
+                String objectPath = location + @"\assets\objects\" + fileSHA1.Substring(0, 2) + @"\" + fileSHA1;
          
                 String fileName = (string)fullfilename;
                 fileName = fileName.Substring(fileName.LastIndexOf("/") + 1);
                 
-                bool validated = true;
-                if (File.Exists(filename)) {
-                    validated = new FileInfo(filename).Length != sizeInBytes;
+                bool needsDownload = true;
+                if (File.Exists(objectPath)) {
+                    needsDownload = new FileInfo(objectPath).Length != sizeInBytes;
                 }
-                if (validated) {                      
-                    DownloadFile downloadFile = new DownloadFile(progress, resourceURL, filename, sizeInBytes, fileName);
+                if (needsDownload) {                      
+                    DownloadFile downloadFile = new DownloadFile(progress, resourceURL, objectPath, sizeInBytes, fileName);
                     if (!await downloadFile.run(ct)) {
                         throw new Exception("Failed to download " + resourceURL);
                     }

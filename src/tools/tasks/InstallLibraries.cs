@@ -96,9 +96,9 @@ namespace RenroLor.tools.tasks {
                         ct.ThrowIfCancellationRequested();
                        
                         ProcessStartInfo startinfo = new ProcessStartInfo();
-                        string location = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\";
-                        string extract_jar_location = location + "extract.jar";
-                        string xz_jar_location = location + "xz-1.0.jar";
+                        string exeFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\";
+                        string extract_jar_location = exeFolder + "extract.jar";
+                        string xz_jar_location = exeFolder + "xz-1.0.jar";
                         startinfo.Arguments = "-cp \"" + extract_jar_location + ";" + xz_jar_location + "\" Main \"" + localJarPath + "\" \"" + localJarPath.Replace(".pack.xz", "") + "\"";
                         startinfo.FileName = MainWindow.Instance.javaPath;
                         startinfo.WindowStyle = ProcessWindowStyle.Hidden;
