@@ -28,11 +28,6 @@ namespace RenroLor {
 
         public static void DisplayArgs(IEnumerable<string> args)
         {
-            foreach(String a in args)
-            {
-                String app = String.Format("Received arg: {0}", a);
-            }
-
             // Could have arrived in a non-ui thread.
             var dispatcher = Application.Current.Dispatcher;
             if (!dispatcher.CheckAccess())

@@ -25,9 +25,7 @@ namespace RenroLor.minecraft
 
             ct.ThrowIfCancellationRequested();
 
-            bool validation = false;
-
-            validation = FileChecker.md5Equals(progress, FileChecker.getETag(url), destPath);
+            bool validation = FileChecker.md5Equals(progress, FileChecker.getETag(url), destPath);
 
             if (validation)
             {

@@ -91,7 +91,7 @@ namespace RenroLor.launcher.profile
                 {
                     this.cts.Token.ThrowIfCancellationRequested();
                     m.Install(this);
-                    progressWindow.ReportProgressTitle("Installing Mods", (int)(((float)index++ / (float)this.Mods.Count) * 100f));
+                    progressWindow.ReportProgressTitle("Installing Mods", (int)(((float)index++ / this.Mods.Count) * 100f));
                 }
                 MainWindow.Instance.EndInstall();
                 progressWindow.InstallFinished();
@@ -192,11 +192,6 @@ namespace RenroLor.launcher.profile
                     execcmd += path.Replace("/", "\\") + ";";
                 }
             }
-
-            ForgeInstall install = MainWindow.ForgeInstallManager.Get(this.Forge);
-            Artifact a = new Artifact(fv.Install.Path);
-            string modPath = a.getLocalPath(MCPaths.getLibraryCache() + "\\");
-
 
             execcmd += "\"" + this.Location + @"\bin\minecraft.jar"" " + fv.VersionInfo.MainClass;
 

@@ -42,8 +42,7 @@ namespace RenroLor.tools.tasks {
                 throw new Exception("The assets index was invalid.");
             }
             int t = 0;
-            var jArray = (Newtonsoft.Json.Linq.JObject)assetsIndex;
-            int count = jArray.Count;
+            int count = ((Newtonsoft.Json.Linq.JObject)assetsIndex).Count;
             foreach (dynamic asset in assetsIndex) {
                 ct.ThrowIfCancellationRequested();
                 dynamic fullfilename = asset.Name;
@@ -67,7 +66,7 @@ namespace RenroLor.tools.tasks {
                     }
                 }
 
-                progress.ReportProgressTitle("Installing Assets", (int)((float)t / (float)count * 100));
+                progress.ReportProgressTitle("Installing Assets", (int)((float)t / count * 100));
                 t++;
             }
         }

@@ -35,11 +35,6 @@ namespace RenroLor.tools.tasks {
                     continue;
                 }
 
-                Artifact artifact = new Artifact(library.Name);
-
-                string[] split = library.Name.Split(new char[] { ':' }, 3);
-                string jarname = split[1] + "-" + split[2] + ".jar";
-
                 // get path to the jar and natives folder
                 String nativeFolder = null;
                 String installPath = null;
@@ -139,7 +134,7 @@ namespace RenroLor.tools.tasks {
                     progress.ReportProgress("Extracting Jar: " + Path.GetFileName(localJarPath), 100);
                 }
 
-                progress.ReportProgressTitle("Installing Libraries", (int)(((float)curVal / (float)combined.Libraries.Count) * 100));
+                progress.ReportProgressTitle("Installing Libraries", (int)(((float)curVal / combined.Libraries.Count) * 100));
                 curVal++;
             }
         }
