@@ -3,38 +3,38 @@ using System;
 namespace RenroLor.minecraft.users
 {
     /// <summary>
-    /// Representa un perfil de usuario con un ID único y un nombre de usuario.
+    /// A user profile with a unique ID and a user name.
     /// </summary>
     [Serializable]
     public class UserProfile
     {
         /// <summary>
-        /// Gets o sets el identificador único del usuario.
+        /// Gets or sets the unique ID of the user.
         /// </summary>
         public string Id { get; set; }
 
         /// <summary>
-        /// Gets o sets el nombre de usuario.
+        /// Gets or sets the user name.
         /// </summary>
         public string Name { get; set; }
 
         /// <summary>
-        /// Gets o sets a value indicating whether the account is a legacy one.
+        /// Gets or sets a value indicating whether the account is a legacy one.
         /// </summary>
         public bool Legacy { get; set; }
 
         /// <summary>
-        /// Inicializa una nueva instancia de la clase <see cref="UserProfile"/>.
+        /// Initializes a new instance of the <see cref="UserProfile"/> class.
         /// </summary>
         public UserProfile()
         {
         }
 
         /// <summary>
-        /// Inicializa una nueva instancia de la clase <see cref="UserProfile"/> con un ID único y un nombre de usuario.
+        /// Initializes a new instance of the <see cref="UserProfile"/> class with a unique ID and a user name.
         /// </summary>
-        /// <param name="id">El ID único del usuario.</param>
-        /// <param name="name">El nombre de usuario.</param>
+        /// <param name="id">The unique ID of the user.</param>
+        /// <param name="name">The user name.</param>
         public UserProfile(string id, string name)
         {
             // Legacy is not set here, so it stays false, the bool default, until assigned
